@@ -1,0 +1,8 @@
+namespace Valtatia.RetailMobility.LabelLayout
+{
+    public enum LayoutSelectionEnum
+    {
+        Layout1,
+        Layout2
+    }
+}
