@@ -228,6 +228,54 @@ namespace Valtatia.RetailMobility.LabelLayout
             }
         }
 
+        public bool IsPrintDesc
+        {
+            get
+            {
+                return m_lpParams.IsPrintDesc;
+            }
+            set
+            {
+                m_lpParams.IsPrintDesc = value;
+            }
+        }
+
+        public bool IsPrintPlu
+        {
+            get
+            {
+                return m_lpParams.IsPrintPlu;
+            }
+            set
+            {
+                m_lpParams.IsPrintPlu = value;
+            }
+        }
+
+        public bool IsPrintCond
+        {
+            get
+            {
+                return m_lpParams.IsPrintCond;
+            }
+            set
+            {
+                m_lpParams.IsPrintCond = value;
+            }
+        }
+
+        public bool IsPrintFlags
+        {
+            get
+            {
+                return m_lpParams.IsPrintFlags;
+            }
+            set
+            {
+                m_lpParams.IsPrintFlags = value;
+            }
+        }
+
         public bool EnableDebugBounds
         {
             get

@@ -23,6 +23,10 @@ namespace Valtatia.RetailMobility.LabelLayout
         protected bool m_blnIsPrintOptions = true;
         protected bool m_blnIsPrintDate = true;
         protected bool m_blnIsPrintBarcode = true;
+        protected bool m_blnIsPrintDesc = true;
+        protected bool m_blnIsPrintPlu = true;
+        protected bool m_blnIsPrintCond = true;
+        protected bool m_blnIsPrintFlags = true;
         protected bool m_blnEnableDebugBounds;
         protected SKColor m_cForeColor = new SKColor(0, 0, 0);
         protected SKColor m_cBackColor = new SKColor(255, 255, 255);
@@ -135,6 +139,30 @@ namespace Valtatia.RetailMobility.LabelLayout
         {
             get => m_blnIsPrintBarcode;
             set => SetValue(ref m_blnIsPrintBarcode, value);
+        }
+
+        public bool IsPrintDesc
+        {
+            get => m_blnIsPrintDesc;
+            set => SetValue(ref m_blnIsPrintDesc, value);
+        }
+
+        public bool IsPrintPlu
+        {
+            get => m_blnIsPrintPlu;
+            set => SetValue(ref m_blnIsPrintPlu, value);
+        }
+
+        public bool IsPrintCond
+        {
+            get => m_blnIsPrintCond;
+            set => SetValue(ref m_blnIsPrintCond, value);
+        }
+
+        public bool IsPrintFlags
+        {
+            get => m_blnIsPrintFlags;
+            set => SetValue(ref m_blnIsPrintFlags, value);
         }
 
         public bool EnableDebugBounds

@@ -88,6 +88,7 @@ namespace Valtatia.RetailMobility.LabelLayout.Layouts
                         szNumericalMeasurement = TextDraw.MeasureString("MMMMMM", fLabelCodeFont);
 
                         if (Params.IsPrintOptions)
+                            if (Params.IsPrintPlu)
                             if (!string.IsNullOrEmpty(Params.StockCode))
                             {
                                 var rStockCode = new SKRect(intCodeLeft, intCodeTop,
@@ -101,6 +102,7 @@ namespace Valtatia.RetailMobility.LabelLayout.Layouts
 
                         szNumericalMeasurement = TextDraw.MeasureString("M", fLabelCodeFont);
                         if (Params.IsPrintOptions)
+                            if (Params.IsPrintCond)
                             if (!string.IsNullOrEmpty(Params.ConditionCode))
                             {
                                 var rCondCode = new SKRect(intCodeLeft,
@@ -128,6 +130,7 @@ namespace Valtatia.RetailMobility.LabelLayout.Layouts
                         intCodeLeft += (int)szNumericalMeasurement.Width + Params.StockLineSeparatorWidth;
 
                         if (Params.IsPrintOptions)
+                            if (Params.IsPrintFlags)
                             if (!string.IsNullOrEmpty(Params.InfoFlags))
                             {
                                 var rInfoFlag = new SKRect(intCodeLeft,
@@ -144,6 +147,7 @@ namespace Valtatia.RetailMobility.LabelLayout.Layouts
 
                     // Draw the description
 
+                    if (Params.IsPrintDesc)
                     if (!string.IsNullOrEmpty(Params.Description))
                     {
                         var szDescMeasurement = TextDraw.MeasureStringWrapped(Params.Description, fLabelDescriptionFont, sngPricingLineWidth);

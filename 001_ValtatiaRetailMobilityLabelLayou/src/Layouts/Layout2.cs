@@ -88,6 +88,7 @@ namespace Valtatia.RetailMobility.LabelLayout.Layouts
 
                     // Draw the description
 
+                    if (Params.IsPrintDesc)
                     if (!string.IsNullOrEmpty(Params.Description))
                     {
                         var szDescMeasurement = TextDraw.MeasureStringWrapped(Params.Description, fLabelDescriptionFont, sngPricingLineWidth);
@@ -102,6 +103,7 @@ namespace Valtatia.RetailMobility.LabelLayout.Layouts
                     szNumericalMeasurement = TextDraw.MeasureString("MMMMMM", fLabelCodeFont);
 
                     if (Params.IsPrintOptions)
+                        if (Params.IsPrintPlu)
                         if (!string.IsNullOrEmpty(Params.StockCode))
                         {
                             var rStockCode = new SKRect(intCodeLeft, intCodeTop, intCodeLeft + szNumericalMeasurement.Width, intCodeTop + szNumericalMeasurement.Height);
@@ -114,6 +116,7 @@ namespace Valtatia.RetailMobility.LabelLayout.Layouts
                     szNumericalMeasurement = TextDraw.MeasureString("M", fLabelCodeFont);
 
                     if (Params.IsPrintOptions)
+                        if (Params.IsPrintCond)
                         if (!string.IsNullOrEmpty(Params.ConditionCode))
                         {
                             var rCondCode = new SKRect(intCodeLeft,
@@ -177,6 +180,7 @@ namespace Valtatia.RetailMobility.LabelLayout.Layouts
                     {
                         var szCondMeasure = TextDraw.MeasureString(new string('M', 20), fLabelCodeFont);
 
+                        if (Params.IsPrintFlags)
                         if (!string.IsNullOrEmpty(Params.InfoFlags))
                         {
                             var rInfoFlag = new SKRect(intCodeLeft,
