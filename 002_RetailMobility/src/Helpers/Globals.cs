@@ -42,7 +42,7 @@ namespace RetailMobility.Helpers
             m_ssServer = new SyncServer(SYNC_SERVER_PORT);
 
             //Setup the discovery service
-            m_sdBroadcast = new DiscoveryServer();
+            m_sdBroadcast = new DiscoveryServer(DISCOVERY_PORT);
             // The discovery service advertises this port, so it must match the port given to the
             // SyncServer above.
             m_sdBroadcast.SyncPort = SYNC_SERVER_PORT;

@@ -2,7 +2,6 @@ using FreshMvvm;
 using RetailMobility.Databases.Models;
 using RetailMobility.Helpers;
 using RetailMobility.Models;
-using RetailMobility.Services;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

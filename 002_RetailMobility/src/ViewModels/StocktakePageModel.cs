@@ -474,6 +474,8 @@ namespace RetailMobility.ViewModels
                 // Newest entry first. It is marked not uploaded because it has only just been
                 // written locally.
                 m_lstStocktakeHistoryList.Insert(0, new StocktakeHistory(intItemID, gLevelID, intLocation, objItem.Code, objItem.Description, intQuantity, false));
+                if (!m_lstScannedItemIDs.Contains(intItemID))
+                    m_lstScannedItemIDs.Add(intItemID);
 
                 // refresh lookup list
                 m_lstStockLevels = await App.Database.GetStockLevels();
@@ -506,8 +508,7 @@ namespace RetailMobility.ViewModels
                 // if stock item already scanned, get total quantity
                 if(m_lstScannedItemIDs.Contains(intItemID))
                 {
-                    // m_lstScannedItemIDs is built only by LoadHistory, so an item logged for the
-                    // first time this session is not in it yet and shows no running total.
+                    // m_lstScannedItemIDs is built by LoadHistory and extended by LogStocktake.
                     foreach (var objLevel in m_lstStockLevels)
                     {
                         // check for same item and location

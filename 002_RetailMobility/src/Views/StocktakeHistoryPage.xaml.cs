@@ -1,4 +1,3 @@
-using RetailMobility.Utils;
 using RetailMobility.ViewModels;
 using System;
 using Xamarin.Forms;

@@ -50,9 +50,9 @@ namespace RetailMobility.Views
             ViewModel.DoEntryAccept("");
         }
 
-        private void Entry_Focused(Custom_Controls.BoxedEntry sender, FocusEventArgs e)
+        private void Entry_Focused(object sender, FocusEventArgs e)
         {
-            ViewModel.CurrentEntry = sender;
+            ViewModel.CurrentEntry = (Custom_Controls.BoxedEntry)sender;
         }
     }
 }

@@ -6,7 +6,6 @@ using RetailMobility.Custom_Controls;
 using Android.Views;
 using System.Reflection;
 using RetailMobility.Helpers;
-using RetailMobility.Classes;
 
 [assembly: ExportRenderer(typeof(BoxedEntry), typeof(RetailMobility.Droid.Custom_Renderers.BoxedEntryRenderer))]
 namespace RetailMobility.Droid.Custom_Renderers

@@ -12,7 +12,7 @@ using System.IO.Compression;
 using System.Linq;
 using RetailMobility.PlatformSpecific;
 using RetailMobility.Interfaces;
-using RetailMobility.Helpers.ExtensionMethods;
+using ExtensionMethods;
 using Xamarin.Forms;
 
 namespace RetailMobility.Helpers.Network
@@ -578,6 +578,7 @@ namespace RetailMobility.Helpers.Network
                 if (dbConfig.Key == "CurrentStocktakeID")
                 {
                     dbConfig.Value = GuidToString(gGuid);
+                    await App.Database.InsertConfig(dbConfig);
                     blnFound = true;
                     break;
                 }
@@ -885,7 +886,7 @@ namespace RetailMobility.Helpers.Network
             if (blnUseCompression)
             {
                 intRawSize = nsStream.ReadInteger();
-                baData = nsStream.ReadBytes(intRawSize);
+                baData = nsStream.ReadBytes(intSize);
                 baData = Decompress(baData);
             }
             else

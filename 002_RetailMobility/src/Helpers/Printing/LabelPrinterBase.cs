@@ -50,6 +50,32 @@ namespace RetailMobility.Helpers.Printing
         }
 
         /// <summary>
+        /// Bluetooth serial port profile, the service label printers answer on.
+        /// </summary>
+        private static readonly Guid SerialPortService = Guid.Parse("00001101-0000-1000-8000-00805F9B34FB");
+
+        /// <summary>
+        /// Connects to the printer at AppSettings.LabelPrinterMac and makes it the output.
+        /// </summary>
+        protected async Task OpenOutputStreamAsync()
+        {
+            SetOutputStream(await BluetoothStream.Connect(AppSettings.LabelPrinterMac, SerialPortService));
+        }
+
+        /// <summary>
+        /// Flushes and closes the printer connection.
+        /// </summary>
+        protected async Task CloseOutputStreamAsync()
+        {
+            if (m_bsStream != null)
+            {
+                await m_bsStream.FlushAsync();
+                m_bsStream.Dispose();
+                m_bsStream = null;
+            }
+        }
+
+        /// <summary>
         /// Sets the Bluetooth stream output
         /// </summary>
         /// <param name="bsStream">Output stream</param>

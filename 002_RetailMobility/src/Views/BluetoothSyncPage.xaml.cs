@@ -1,0 +1,13 @@
+using Xamarin.Forms.Xaml;
+
+namespace RetailMobility.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class BluetoothSyncPage : BasePage
+    {
+        public BluetoothSyncPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
