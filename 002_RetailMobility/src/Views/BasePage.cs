@@ -29,7 +29,9 @@ namespace RetailMobility.Views
                 };
                 slBusy.SetBinding(IsVisibleProperty, nameof(BasePageModel.IsBusy));
 
-                return new Grid { Children = { cpContent, slBusy } };
+                var gLayout = new Grid { Children = { cpContent, slBusy } };
+                gLayout.SetBinding(BindingContextProperty, new Binding(nameof(BindingContext), source: RelativeBindingSource.TemplatedParent));
+                return gLayout;
             });
         }
     }

@@ -164,8 +164,10 @@ namespace RetailMobility.Helpers.Network
 
                 DebugLog.WriteLine("Sync server connection closed");
 
-                // Allow broadcast response again
-                Globals.Discovery.Available2 = true;
+                // Allow broadcast response again, unless the app has closed meanwhile
+                // (KillApplication) and discovery has stopped.
+                if (Globals.Discovery != null)
+                    Globals.Discovery.Available2 = true;
             }
         }
 
@@ -280,6 +282,7 @@ namespace RetailMobility.Helpers.Network
                         break;
 
                     case SyncCommand.DownloadStockLevels:
+                        blnReloadRequired = true;
                         await HandleDownloadStockLevels(sStream);
                         break;
 
