@@ -14,6 +14,13 @@ namespace RetailMobility.Host
 {
     public class HostBluetoothClient : IBluetoothClient
     {
+        private readonly HostDevice m_hdHost;
+
+        public HostBluetoothClient(HostDevice hdHost)
+        {
+            m_hdHost = hdHost;
+        }
+
         public static string PairedDevicesFile => Path.Combine(Globals.AppDataPath, "PairedDevices.txt");
 
         /// <summary>
@@ -57,7 +64,7 @@ namespace RetailMobility.Host
                 tcClient.Dispose();
                 throw new IOException("Bluetooth connection to \"" + strDeviceAddress + "\" failed: " + e.Message, e);
             }
-            return new HostBluetoothStream(tcClient);
+            return new HostBluetoothStream(m_hdHost, strDeviceAddress, tcClient);
         }
     }
 }

@@ -74,7 +74,7 @@ namespace RetailMobility.Host
                 DependencyService.RegisterSingleton<IAudioNotifications>(hdsServices);
                 DependencyService.RegisterSingleton<IAppUpdate>(hdsServices);
                 DependencyService.RegisterSingleton<IVersionService>(hdsServices);
-                DependencyService.RegisterSingleton<IBluetoothClient>(new HostBluetoothClient());
+                DependencyService.RegisterSingleton<IBluetoothClient>(new HostBluetoothClient(this));
 
                 MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, OnAlert);
 
