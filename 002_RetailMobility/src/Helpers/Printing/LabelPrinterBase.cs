@@ -25,9 +25,24 @@ namespace RetailMobility.Helpers.Printing
         /// <summary>
         /// Checks the printer stream and opens it if necessary.
         /// </summary>
-        public abstract Task OpenAsync();
+        public async Task OpenAsync()
+        {
+            if (m_bsStream == null)
+                SetOutputStream(await BluetoothStream.Connect(AppSettings.LabelPrinterMac, SerialPortService));
+        }
 
-        public abstract Task CloseAsync();
+        /// <summary>
+        /// Flushes and closes the printer connection.
+        /// </summary>
+        public async Task CloseAsync()
+        {
+            if (m_bsStream != null)
+            {
+                await m_bsStream.FlushAsync();
+                m_bsStream.Dispose();
+                m_bsStream = null;
+            }
+        }
 
         /// <summary>
         /// Starts a new label data stream.
@@ -53,27 +68,6 @@ namespace RetailMobility.Helpers.Printing
         /// Bluetooth serial port profile, the service label printers answer on.
         /// </summary>
         private static readonly Guid SerialPortService = Guid.Parse("00001101-0000-1000-8000-00805F9B34FB");
-
-        /// <summary>
-        /// Connects to the printer at AppSettings.LabelPrinterMac and makes it the output.
-        /// </summary>
-        protected async Task OpenOutputStreamAsync()
-        {
-            SetOutputStream(await BluetoothStream.Connect(AppSettings.LabelPrinterMac, SerialPortService));
-        }
-
-        /// <summary>
-        /// Flushes and closes the printer connection.
-        /// </summary>
-        protected async Task CloseOutputStreamAsync()
-        {
-            if (m_bsStream != null)
-            {
-                await m_bsStream.FlushAsync();
-                m_bsStream.Dispose();
-                m_bsStream = null;
-            }
-        }
 
         /// <summary>
         /// Sets the Bluetooth stream output

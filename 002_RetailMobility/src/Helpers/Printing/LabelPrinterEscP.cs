@@ -14,16 +14,6 @@ namespace RetailMobility.Helpers.Printing
         private const byte LF = 0x0A;
         private const byte FF = 0x0C;
 
-        public override Task OpenAsync()
-        {
-            return OpenOutputStreamAsync();
-        }
-
-        public override Task CloseAsync()
-        {
-            return CloseOutputStreamAsync();
-        }
-
         /// <summary>
         /// Initialises the printer, sets density and speed (GS ( K), the print start and cut
         /// positions from the black mark offset and tear-off (GS ( F), selects page mode with the

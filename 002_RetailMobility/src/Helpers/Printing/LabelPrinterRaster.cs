@@ -14,16 +14,6 @@ namespace RetailMobility.Helpers.Printing
     {
         private const byte ESC = 0x1B;
 
-        public override Task OpenAsync()
-        {
-            return OpenOutputStreamAsync();
-        }
-
-        public override Task CloseAsync()
-        {
-            return CloseOutputStreamAsync();
-        }
-
         /// <summary>
         /// Invalidate (200 NULs), initialise (ESC @), raster mode (ESC i a 1), print information
         /// (ESC i z: die-cut label of the settings' width and length in mm, its raster line count),

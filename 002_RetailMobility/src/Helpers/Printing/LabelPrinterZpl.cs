@@ -9,16 +9,6 @@ namespace RetailMobility.Helpers.Printing
     /// </summary>
     class LabelPrinterZpl : LabelPrinterBase
     {
-        public override Task OpenAsync()
-        {
-            return OpenOutputStreamAsync();
-        }
-
-        public override Task CloseAsync()
-        {
-            return CloseOutputStreamAsync();
-        }
-
         /// <summary>
         /// Starts a label: width and length in dots, speed, darkness, tear-off and media sensing
         /// (black mark with its offset when one is set, else gaps).
