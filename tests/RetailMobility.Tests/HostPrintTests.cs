@@ -11,6 +11,7 @@ using RetailMobility.Databases.Models;
 using RetailMobility.Helpers;
 using RetailMobility.Helpers.Printing;
 using SkiaSharp;
+using Valtatia.RetailMobility.LabelLayout;
 using Xunit;
 
 namespace RetailMobility.Tests
@@ -109,21 +110,25 @@ namespace RetailMobility.Tests
             }
         }
 
-        [Fact]
-        public void PrintsEscPosWithTheLabelAsBitImageStripes()
+        [Theory]
+        [InlineData(400)]
+        [InlineData(404)]
+        public void PrintsEscPosWithTheLabelAsBitImageStripes(int intWidth)
         {
             using (var hsSession = new HostSession())
             {
+                AppSettings.LabelWidthDots = intWidth;
+                AppSettings.LabelLayoutSelection = LayoutSelectionEnum.Layout2;
                 var (abytReceived, ablnPreview) = Print(hsSession, PrinterLanguageEnum.EscP);
 
                 // ESC @, density and speed, print start and cut positions, page mode and its area.
                 byte[] abytSetup = { 0x1B, 0x40, 0x1D, 0x28, 0x4B, 2, 0, 0x31, 15, 0x1D, 0x28, 0x4B, 2, 0, 0x32, 4,
                                      0x1D, 0x28, 0x46, 4, 0, 1, 0, 0, 0, 0x1D, 0x28, 0x46, 4, 0, 2, 0, 0, 0,
-                                     0x1B, 0x4C, 0x1B, 0x57, 0, 0, 0, 0, 144, 1, 240, 0, 0x1B, 0x33, 24 };
+                                     0x1B, 0x4C, 0x1B, 0x57, 0, 0, 0, 0, (byte)intWidth, (byte)(intWidth >> 8), 240, 0, 0x1B, 0x33, 24 };
                 Assert.Equal(abytSetup, abytReceived.Take(abytSetup.Length).ToArray());
                 Assert.Equal(new byte[] { 0x0C, 0x1D, 0x0C }, abytReceived.Skip(abytReceived.Length - 3).ToArray());
 
-                var ablnPrinted = new bool[240, 400];
+                var ablnPrinted = new bool[240, intWidth];
                 int intPos = abytSetup.Length;
                 int intStripes = 0;
                 while (abytReceived[intPos] == 0x1D && abytReceived[intPos + 1] == 0x24)
@@ -146,12 +151,13 @@ namespace RetailMobility.Tests
 
         /// <summary>
         /// Decodes Brother raster: the set-up, then g 00 n rows (PackBits when compressed) or Z for
-        /// a blank row, then Control-Z. A row's first bit is the label's rightmost dot.
+        /// a blank row, then Control-Z. A row is whole bytes; its last bit is the label's leftmost dot.
         /// </summary>
         private static bool[,] DecodeRaster(byte[] abytReceived, int intWidth, bool blnCompressed, out int intBlankRows)
         {
             Assert.All(abytReceived.Take(200), b => Assert.Equal(0, b));
-            byte[] abytSetup = { 0x1B, 0x40, 0x1B, 0x69, 0x61, 1, 0x1B, 0x69, 0x7A, 0x8E, 0x0B, 50, 30, 240, 0, 0, 0, 0, 0, 0x1B, 0x69, 0x64, 0, 0, 0x4D, (byte)(blnCompressed ? 2 : 0) };
+            int intRowBits = (intWidth + 7) / 8 * 8;
+            byte[] abytSetup = { 0x1B, 0x40, 0x1B, 0x69, 0x61, 1, 0x1B, 0x69, 0x7A, 0x8E, 0x0B, (byte)Math.Round(intWidth * 25.4 / 203), 30, 240, 0, 0, 0, 0, 0, 0x1B, 0x69, 0x64, 0, 0, 0x4D, (byte)(blnCompressed ? 2 : 0) };
             Assert.Equal(abytSetup, abytReceived.Skip(200).Take(abytSetup.Length).ToArray());
             Assert.Equal(0x1A, abytReceived[abytReceived.Length - 1]);
 
@@ -163,7 +169,7 @@ namespace RetailMobility.Tests
                 byte[] abytRow;
                 if (abytReceived[intPos] == 0x5A)
                 {
-                    abytRow = new byte[intWidth / 8];
+                    abytRow = new byte[intRowBits / 8];
                     intBlankRows++;
                     intPos++;
                 }
@@ -176,8 +182,8 @@ namespace RetailMobility.Tests
                         abytRow = RecordFormatTests.UnpackBits(abytRow);
                     intPos += 3 + intLength;
                 }
-                Assert.Equal(intWidth / 8, abytRow.Length);
-                lstRows.Add(Enumerable.Range(0, intWidth).Select(x => (abytRow[(intWidth - 1 - x) / 8] & (0x80 >> ((intWidth - 1 - x) % 8))) != 0).ToArray());
+                Assert.Equal(intRowBits / 8, abytRow.Length);
+                lstRows.Add(Enumerable.Range(0, intWidth).Select(x => (abytRow[(intRowBits - 1 - x) / 8] & (0x80 >> ((intRowBits - 1 - x) % 8))) != 0).ToArray());
             }
 
             var ablnPrinted = new bool[lstRows.Count, intWidth];
@@ -202,15 +208,19 @@ namespace RetailMobility.Tests
             }
         }
 
-        [Fact]
-        public void PrintsBrotherRasterCompressedWithBlankRowsAsZ()
+        [Theory]
+        [InlineData(400)]
+        [InlineData(404)]
+        public void PrintsBrotherRasterCompressedWithBlankRowsAsZ(int intWidth)
         {
             using (var hsSession = new HostSession())
             {
                 AppSettings.UseCompressedBitmap = true;
+                AppSettings.LabelWidthDots = intWidth;
+                AppSettings.LabelLayoutSelection = LayoutSelectionEnum.Layout2;
                 var (abytReceived, ablnPreview) = Print(hsSession, PrinterLanguageEnum.Raster);
 
-                AssertSameImage(ablnPreview, DecodeRaster(abytReceived, 400, true, out int intBlankRows));
+                AssertSameImage(ablnPreview, DecodeRaster(abytReceived, intWidth, true, out int intBlankRows));
                 Assert.True(intBlankRows > 0);
             }
         }

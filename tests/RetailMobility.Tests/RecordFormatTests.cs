@@ -161,6 +161,8 @@ namespace RetailMobility.Tests
 
             for (int intRow = 0; intRow < 2; intRow++)
                 Assert.Equal(ipImage.TakeStripe1(intRow), UnpackBits(ipImage.TakeTIFF(intRow)));
+            // The blank row's two equal bytes are one run.
+            Assert.Equal(new byte[] { 0xFF, 0x00 }, ipImage.TakeTIFF(1));
         }
 
         /// <summary>

@@ -61,7 +61,7 @@ namespace RetailMobility.Helpers.Printing
             using (var bits = new BitBuffer())
             {
                 bytOrVal = 0x80;
-                for (int x = 0; x < this.Width; x++)
+                for (int x = 0; x < m_abytPixels.GetLength(1) * 8; x++)
                 {
                     //Get Pixel from Bitmap
                     bits.PushBit((m_abytPixels[intY, x >> 3] & bytOrVal) != 0); //push single bit to m_msBuffer, to be added when buffer is byte aligned
@@ -73,8 +73,8 @@ namespace RetailMobility.Helpers.Printing
                     if (bytOrVal >= 0x100 || bytOrVal == 0) bytOrVal = 0x80; //Reset for next byte
                 }
 
-                // Buffer is not aligned first, so a width that is not a multiple of 8 drops the
-                // trailing partial byte; the whole row is then reversed byte-wise.
+                // The loop covers the row's last byte whole, so a partial byte is written too; the
+                // whole row is then reversed byte-wise.
                 return bits.GetBytes(true);
             }
         }
@@ -212,9 +212,9 @@ namespace RetailMobility.Helpers.Printing
 
                     if (intBitsStuffed > 0)
                     {
-                        // A partial last byte is stored without the final shifts, so its bits sit
-                        // in the high end, e.g. 3 pixels occupy bits 5–7.
-                        abytPixels[intOuter, intWriteIndex] = (byte)intBitBuffer;
+                        // A partial last byte gets the shifts it is short of, so its first pixel
+                        // is in bit 0 too, e.g. 3 pixels occupy bits 0–2.
+                        abytPixels[intOuter, intWriteIndex] = (byte)(intBitBuffer >> (BYTE_SIZE - intBitsStuffed));
                     }
                 }
             }
@@ -341,8 +341,6 @@ namespace RetailMobility.Helpers.Printing
             {
                 var lstList = new LinkedList<ImageCompressor>();
 
-                // Never set to false anywhere, so every byte starts its own entry with Repeat 1
-                // and no runs are formed.
                 bool blnEndContext = true;
                 foreach (var currentByte in abytSource)
                 {
@@ -350,7 +348,7 @@ namespace RetailMobility.Helpers.Printing
                     {
                         //begin a new context
                         lstList.AddLast(new ImageCompressor(currentByte));
-                        blnEndContext = true;
+                        blnEndContext = false;
                     } else if (lstList.Last.Value.Data == currentByte)
                     {
                         //we are in the same context and the bytes match
