@@ -211,11 +211,14 @@ namespace RetailMobility.Tests
                 hsSession.Type("entry", "GADGET");
                 Assert.DoesNotContain("P100", hsSession.Screen);
                 Assert.Contains("== Label Printing ==", hsSession.Tap("row: P200"));
-                Assert.Contains("PLU:\nP200\nDesc:\nGreen gadget", hsSession.Screen.Replace("\r", string.Empty));
+                // Condition, price flag and flags show again after the unknown codes.
+                Assert.Contains("PLU:\nP200\nDesc:\nGreen gadget\nCond:\nU", hsSession.Screen.Replace("\r", string.Empty));
 
                 // With Disable Print Button on, a found product leaves Print disabled.
                 AppSettings.IsDisablePrintButton = true;
-                Assert.Contains("button: Print (disabled)", hsSession.Type("entry", "P100"));
+                strScreen = hsSession.Type("entry", "P100");
+                Assert.Contains("button: Print (disabled)", strScreen);
+                Assert.Contains("Price Flag:\nS\nP End:\n31/12/2026\nFlags:\n*", strScreen.Replace("\r", string.Empty));
             }
         }
 

@@ -173,13 +173,18 @@ namespace RetailMobility.Tests
                     "P100,Blue widget deluxe,12.95,N,S,9.95,2026-12-31,*\nP200,Green gadget,5.00,U,,,,\n");
                 string strBarcodes = WriteFile(hsSession, "barcodes.csv", "Barcode,ProductCode\n9300000000001,P100\n");
                 App.Database.InsertProduct(new DBProduct { ProductCode = "OLD", Description = "Old product" }).Wait();
+                App.Database.InsertProduct(new DBProduct("P100", "Blue widget", 11.00M, "N", "S", null, null, "*")).Wait();
+
+                // Label Printing is open through the upload and looks up what was uploaded.
+                hsSession.Tap("button: Label Printing");
+                Assert.Contains("$11.00", hsSession.Type("entry", "P100"));
                 using (PcSyncSession pssPc = Connect(true, 1))
                 {
                     Assert.Equal(2, pssPc.UploadProducts(strProducts));
                     Assert.Equal(1, pssPc.UploadBarcodes(strBarcodes));
                 }
+                hsSession.WaitFor("button: Print\n");
 
-                hsSession.Tap("button: Label Printing");
                 string strScreen = hsSession.Run("scan 9300000000001").Replace("\r", string.Empty);
                 Assert.Contains("PLU:\nP100\nDesc:\nBlue widget deluxe\nCond:\nN\nStd $:\n$12.95\nCur $:\n$9.95\nPrice Flag:\nS\nP End:\n31/12/2026\nFlags:\n*", strScreen);
                 hsSession.Tap("button: ...");

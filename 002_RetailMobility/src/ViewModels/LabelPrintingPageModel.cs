@@ -340,6 +340,12 @@ namespace RetailMobility.ViewModels
                     lblDescription.IsVisible = true;
                     lblStandardPriceLabel.IsVisible = true;
                     lblStandardPrice.IsVisible = true;
+                    lblConditionLabel.IsVisible = true;
+                    lblCondition.IsVisible = true;
+                    lblPriceFlagLabel.IsVisible = true;
+                    lblPriceFlag.IsVisible = true;
+                    lblFlagsLabel.IsVisible = true;
+                    lblFlags.IsVisible = true;
 
                     UpdateLabelImage();
                 }

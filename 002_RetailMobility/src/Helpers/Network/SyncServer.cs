@@ -315,6 +315,7 @@ namespace RetailMobility.Helpers.Network
                         break;
 
                     case SyncCommand.BatchUploadProducts:
+                        blnReloadRequired = true;
                         await HandleBatchUploadProducts(sStream);
                         break;
 
@@ -323,6 +324,7 @@ namespace RetailMobility.Helpers.Network
                         break;
 
                     case SyncCommand.BatchUploadBarcodes:
+                        blnReloadRequired = true;
                         await HandleBatchUploadBarcodes(sStream);
                         break;
 
