@@ -222,13 +222,10 @@ namespace Valtatia.RetailMobility.LabelLayout
             // Create a new bitmap and assign the pixel height
             sImage = new SKBitmap(intWidth, intHeight, SKColorType.Bgra8888, SKAlphaType.Opaque);
 
+            // The colours stay pinned until the bitmap releases its pixels.
             var pins = GCHandle.Alloc(colors, GCHandleType.Pinned);
-            try
-            {
-                var info = new SKImageInfo(sImage.Width, sImage.Height, SKColorType.Bgra8888, SKAlphaType.Unpremul);
-                sImage.InstallPixels(info, pins.AddrOfPinnedObject(), info.RowBytes);
-            }
-            finally { pins.Free(); }
+            var info = new SKImageInfo(sImage.Width, sImage.Height, SKColorType.Bgra8888, SKAlphaType.Unpremul);
+            sImage.InstallPixels(info, pins.AddrOfPinnedObject(), info.RowBytes, (addr, ctx) => pins.Free());
 
             return sImage;
         }
@@ -338,13 +335,10 @@ namespace Valtatia.RetailMobility.LabelLayout
             // Create a new bitmap and assign the pixel height
             sImage = new SKBitmap(intImageWidth, intHeight, SKColorType.Bgra8888, SKAlphaType.Opaque);
 
+            // The colours stay pinned until the bitmap releases its pixels.
             var pins = GCHandle.Alloc(colors, GCHandleType.Pinned);
-            try
-            {
-                var info = new SKImageInfo(sImage.Width, sImage.Height, SKColorType.Bgra8888, SKAlphaType.Unpremul);
-                sImage.InstallPixels(info, pins.AddrOfPinnedObject(), info.RowBytes);
-            }
-            finally { pins.Free(); }
+            var info = new SKImageInfo(sImage.Width, sImage.Height, SKColorType.Bgra8888, SKAlphaType.Unpremul);
+            sImage.InstallPixels(info, pins.AddrOfPinnedObject(), info.RowBytes, (addr, ctx) => pins.Free());
 
             return sImage;
         }
@@ -470,6 +464,8 @@ namespace Valtatia.RetailMobility.LabelLayout
 
         private static int EncodeCodeB(char chrChar)
         {
+            if (chrChar < ' ' || chrChar > '\x7F')
+                throw new ArgumentException("CODE128 set B cannot encode the character '" + chrChar + "'.");
             return (chrChar - 32);
         }
 

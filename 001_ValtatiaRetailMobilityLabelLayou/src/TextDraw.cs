@@ -133,10 +133,10 @@ namespace Valtatia.RetailMobility.LabelLayout
 
                 foreach (string strWord in strLine.Split(new[] { ' ' }, StringSplitOptions.None))
                 {
-                    blnEOL = false;
-
                     if (strWord.Trim().Length == 0)
                         continue;
+
+                    blnEOL = false;
 
                     // Measure the string
                     var sngWordWidth = MeasureString(strWord, fFont).Width;
@@ -181,7 +181,8 @@ namespace Valtatia.RetailMobility.LabelLayout
 
                 if ((blnEOL) || (sbLine.Length > 0))
                 {
-                    cLines.Add(new Line(sbLine.ToString(), sngTargetWidth, sngTargetHeight));
+                    // A line without words keeps the height of a line of the font.
+                    cLines.Add(new Line(sbLine.ToString(), sngTargetWidth, blnEOL ? MeasureString(" ", fFont).Height : sngTargetHeight));
                     sbLine.Clear();
                     sngTargetWidth = 0;
                     sngTargetHeight = 0;

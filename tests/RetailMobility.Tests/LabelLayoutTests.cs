@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using SkiaSharp;
@@ -77,6 +78,12 @@ namespace RetailMobility.Tests
                 Assert.Equal(0, DarkPixels(bBitmap, rDescription));
                 Assert.Equal(0, DarkPixels(bBitmap, rBarcode));
                 Assert.True(DarkPixels(bBitmap, rPrice) > 200, "price stays");
+
+                // A stock code that CODE128 cannot encode fails the label instead of leaving
+                // its barcode out.
+                lLabel.IsPrintBarcode = true;
+                lLabel.StockCode = "12\u00E9";
+                Assert.Throws<ArgumentException>(() => lLabel.GetLabelBitmap());
             }
         }
 
@@ -119,6 +126,25 @@ namespace RetailMobility.Tests
             Assert.Equal(11 * (aintExpected.Length - 1) + 13, abytPixels.Length);
             Assert.NotEqual(0, abytPixels[0]);
             Assert.NotEqual(0, abytPixels[abytPixels.Length - 1]);
+        }
+
+        [Fact]
+        public void BarcodeBitmapsKeepTheirPixelsAfterACollection()
+        {
+            using (SKBitmap bHorizontal = BarcodeCODE128.CompileBarcodeBitmapHorizontalFixedScale("123456", 200, 2, SKColors.White, SKColors.Black, 10))
+            using (SKBitmap bVertical = BarcodeCODE128.CompileBarcodeBitmapVertical("123456", 60, 240, SKColors.White, SKColors.Black))
+            {
+                // The collector compacts and the freed memory is filled with something else.
+                for (int intPass = 0; intPass < 5; intPass++)
+                {
+                    GC.Collect(2, GCCollectionMode.Forced, true, true);
+                    Array.Fill(new SKColor[bHorizontal.Width * bHorizontal.Height], new SKColor(1, 2, 3, 4));
+                    Array.Fill(new SKColor[bVertical.Width * bVertical.Height], new SKColor(1, 2, 3, 4));
+                }
+                // Left margin, and the stop's last bar at the top of the reversed vertical code.
+                Assert.Equal(SKColors.White, bHorizontal.GetPixel(0, 0));
+                Assert.Equal(SKColors.Black, bVertical.GetPixel(0, 0));
+            }
         }
 
         [Theory]

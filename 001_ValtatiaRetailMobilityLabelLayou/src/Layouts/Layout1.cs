@@ -154,7 +154,7 @@ namespace Valtatia.RetailMobility.LabelLayout.Layouts
 
                         var rDescBox = new SKRect(
                             Params.LabelBarcodeSize + Params.LabelBarcodeMargin, 0,
-                            sngPricingLineWidth, sngCodeDescLineWidth);
+                            Params.LabelBarcodeSize + Params.LabelBarcodeMargin + sngPricingLineWidth, sngCodeDescLineWidth);
 
                         TextDraw.DrawString(cCanvas, Params.Description, fLabelDescriptionFont, rDescBox, Params.ForeColor, Params.EnableDebugBounds, Alignment.Center, Alignment.Center);
                     }
@@ -170,6 +170,9 @@ namespace Valtatia.RetailMobility.LabelLayout.Layouts
             }
             catch (Exception e)
             {
+                // A half-drawn label is not returned as if it were whole.
+                bBmp.Dispose();
+                throw;
             }
 
             return bBmp;

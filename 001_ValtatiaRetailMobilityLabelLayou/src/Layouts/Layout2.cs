@@ -165,7 +165,7 @@ namespace Valtatia.RetailMobility.LabelLayout.Layouts
                             {
                                 using (var ptPen = new SKPaint())
                                 {
-                                    ptPen.Style = SKPaintStyle.StrokeAndFill;
+                                    ptPen.Style = SKPaintStyle.Stroke;
                                     ptPen.Color = new SKColor(0, 255, 0);
 
                                     cCanvas.DrawRect(rBarcode, ptPen);
@@ -195,6 +195,9 @@ namespace Valtatia.RetailMobility.LabelLayout.Layouts
             }
             catch (Exception e)
             {
+                // A half-drawn label is not returned as if it were whole.
+                bBmp.Dispose();
+                throw;
             }
 
             return bBmp;
