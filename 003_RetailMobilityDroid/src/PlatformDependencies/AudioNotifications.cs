@@ -1,3 +1,4 @@
+using Android.Content.Res;
 using Android.Media;
 
 namespace RetailMobility.Droid.PlatformDependencies
@@ -11,12 +12,16 @@ namespace RetailMobility.Droid.PlatformDependencies
         {
             m_mpSuccess = new MediaPlayer();
             m_mpSuccess.Reset();
-            m_mpSuccess.SetDataSource(Android.App.Application.Context.Assets.OpenFd("Success.wav"));
+            AssetFileDescriptor afdSuccess = Android.App.Application.Context.Assets.OpenFd("Success.wav");
+            m_mpSuccess.SetDataSource(afdSuccess);
+            afdSuccess.Close();
             m_mpSuccess.Prepare();
 
             m_mpFailure = new MediaPlayer();
             m_mpFailure.Reset();
-            m_mpFailure.SetDataSource(Android.App.Application.Context.Assets.OpenFd("Failure.wav"));
+            AssetFileDescriptor afdFailure = Android.App.Application.Context.Assets.OpenFd("Failure.wav");
+            m_mpFailure.SetDataSource(afdFailure);
+            afdFailure.Close();
             m_mpFailure.Prepare();
         }
 

@@ -68,7 +68,13 @@ namespace RetailMobility.Droid.PlatformDependencies
             BluetoothDevice bdDevice = GetDeviceByAddress(strDeviceAddress);
             BluetoothStream bspSerial = new BluetoothStream(bdDevice);
 
-            await bspSerial.Connect(gServiceIdentifier);
+            try { await bspSerial.Connect(gServiceIdentifier); }
+            catch
+            {
+                // A failed connect closes the socket it created.
+                bspSerial.Dispose();
+                throw;
+            }
 
             return bspSerial;
         }
