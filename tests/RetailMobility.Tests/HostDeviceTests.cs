@@ -54,9 +54,12 @@ namespace RetailMobility.Tests
                 tlPc.Stop();
                 Assert.Equal(1, tskPc.Result);
 
-                string strScreen = hsSession.WaitFor("== Bluetooth Sync ==");
-                Assert.Contains("row: Back office PC - " + PC, hsSession.Screen);
+                // A finished sync returns to the main page.
+                hsSession.WaitFor("== Retail Mobility");
                 Assert.DoesNotContain("(disabled)", hsSession.Screen);
+                hsSession.Run("back");
+                Assert.True(hsSession.Device.HasQuit);
+                hsSession.Restart();
                 Assert.Equal("Blue widget", App.Database.GetStockItem(1).Result.Description);
                 Assert.All(App.Database.GetStockLevels().Result, l => Assert.True(l.Uploaded));
                 Assert.Contains(",ann,1,12,5,", File.ReadAllText(strLevels));
@@ -66,6 +69,7 @@ namespace RetailMobility.Tests
                 tlClosed.Start();
                 Pair(hsSession, ((IPEndPoint)tlClosed.LocalEndpoint).Port);
                 tlClosed.Stop();
+                hsSession.Tap("toolbar: Bluetooth Sync");
                 Assert.Contains("alert: Error: Bluetooth connection to \"" + PC + "\" failed", hsSession.Tap("row: Back office PC"));
                 Assert.DoesNotContain("(disabled)", hsSession.Screen);
             }

@@ -245,6 +245,26 @@ namespace RetailMobility.Tests
                 Assert.Contains("alert: Failed to print shelf ticket.: Bluetooth connection to", hsSession.Tap("button: Print"));
                 Assert.Matches(@"\[\d+\] button: Print\r?\n", hsSession.Screen);
                 Assert.Contains("Desc:\nBlue widget deluxe", hsSession.Run("scan P100").Replace("\r", string.Empty));
+
+                // A code that CODE128 cannot encode fails the label, not just its barcode, and
+                // the printer opened for it is closed again.
+                var tlPrinter = new TcpListener(IPAddress.Loopback, 0);
+                tlPrinter.Start();
+                File.WriteAllText(Path.Combine(hsSession.DataFolder, "PairedDevices.txt"), PRINTER + ",Label printer," + ((IPEndPoint)tlPrinter.LocalEndpoint).Port + "\n");
+                Task tskClosed = Task.Run(() =>
+                {
+                    using (TcpClient tcPrinter = tlPrinter.AcceptTcpClient())
+                        tcPrinter.GetStream().CopyTo(Stream.Null);
+                });
+                App.Database.InsertProduct(new DBProduct("P10\u00E9", "Accented code", 1M, "N", "S", null, null, "*")).Wait();
+                hsSession.Run("back");
+                hsSession.Tap("button: Label Printing");
+                string strScreen = hsSession.Type("entry", "P10\u00E9");
+                Assert.Contains("alert: Error: CODE128 set B cannot encode the character", strScreen);
+                Assert.Contains("image: (none)", strScreen);
+                Assert.Contains("alert: Failed to print shelf ticket.: CODE128 set B cannot encode", hsSession.Tap("button: Print"));
+                Assert.True(tskClosed.Wait(10000), "the printer connection was left open");
+                tlPrinter.Stop();
             }
         }
     }

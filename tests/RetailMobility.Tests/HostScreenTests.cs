@@ -96,6 +96,12 @@ namespace RetailMobility.Tests
                 Assert.Contains("Counted in this location:\n12\n", hsSession.Screen.Replace("\r", string.Empty));
                 Assert.Equal(7, hsSession.Screen.Split('\n').Count(l => l.Contains("] row: ")));
 
+                // An item not yet counted in a location shows no count, not the last item's.
+                hsSession.Type("entry", "13", 2);
+                hsSession.Type("entry", "1002", 3);
+                Assert.Contains("Red widget", hsSession.Screen);
+                Assert.Contains("Counted in this location:\nQty:", hsSession.Screen.Replace("\r", string.Empty));
+
                 var lstLevels = App.Database.GetStockLevels().Result;
                 Assert.Equal(9, lstLevels.Count);
                 Assert.Equal(9, lstLevels.Select(l => l.LevelID).Distinct().Count());
@@ -197,7 +203,9 @@ namespace RetailMobility.Tests
 
                 // A scanned PLU finds the product directly.
                 Assert.Contains("Green gadget", hsSession.Run("scan P200"));
-                Assert.Contains("alert: Not Found: Item not found.", hsSession.Type("entry", "zzz"));
+                strScreen = hsSession.Type("entry", "zzz");
+                Assert.Contains("alert: Not Found: Item not found.", strScreen);
+                Assert.Contains("button: Print (disabled)", strScreen);
                 strScreen = hsSession.Type("entry", "9300000000009");
                 Assert.Contains("alert: Not Found: PLU not found.", strScreen);
                 Assert.Contains("image: (none)", strScreen);

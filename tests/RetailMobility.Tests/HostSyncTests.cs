@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using RetailMobility.Databases.Models;
 using RetailMobility.Helpers;
 using SkiaSharp;
@@ -263,10 +264,23 @@ namespace RetailMobility.Tests
                 Assert.Null(PcSyncSession.Discover(DiscoveryPort, 1000));
                 Globals.Discovery.Available1 = true;
 
+                // A page hidden while a sync runs is usable again when it shows after the sync.
+                hsSession.Run("back");
                 using (PcSyncSession pssPc = Connect())
                 {
+                    pssPc.Ping();
+                    hsSession.WaitFor("button: Stocktake (disabled)");
+                    hsSession.Tap("toolbar: Bluetooth Sync");
+                }
+                while (Globals.SyncServer.IsActive)
+                    Thread.Sleep(100);
+                Assert.DoesNotContain("(disabled)", hsSession.Run("back"));
+
+                using (PcSyncSession pssPc = Connect())
+                {
+                    // ExitSync ends the exchange: the device closes the connection.
                     Assert.Equal("ExitSync", pssPc.ExitSync());
-                    pssPc.ShelfExitSync();
+                    Assert.Throws<IOException>(() => pssPc.Ping());
                 }
                 using (PcSyncSession pssPc = Connect())
                     pssPc.KillApplication();

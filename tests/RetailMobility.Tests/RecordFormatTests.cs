@@ -165,6 +165,15 @@ namespace RetailMobility.Tests
             Assert.Equal(new byte[] { 0xFF, 0x00 }, ipImage.TakeTIFF(1));
         }
 
+        [Fact]
+        public void DebugLogReportsAnInnerExceptionThatWasNeverThrown()
+        {
+            Exception eLogged = null;
+            try { throw new IOException("sync failed", new InvalidDataException("bad record")); }
+            catch (IOException e) { eLogged = e; }
+            Assert.Null(Record.Exception(() => DebugLog.WriteException(eLogged)));
+        }
+
         /// <summary>
         /// TIFF PackBits: n below 128 copies n + 1 bytes; n above 128 repeats the next byte 257 - n
         /// times; 128 does nothing.

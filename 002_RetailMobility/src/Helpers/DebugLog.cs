@@ -51,16 +51,16 @@ namespace RetailMobility.Helpers
             sbReport.AppendLine(new string(' ', intIndent) + "Exception: " + eException.GetType().Name);
             sbReport.AppendLine(new string(' ', intIndent + INDENT_SUB_SIZE) + "Message: " + eException.Message);
             sbReport.AppendLine(new string(' ', intIndent + INDENT_SUB_SIZE) + "Stack trace:");
-            // StackTrace is null for an exception that was never thrown, and SplitString would
-            // then throw.
-            foreach (var strLine in SplitString(eException.StackTrace))
+            // StackTrace is null for an exception that was never thrown; it is then taken as
+            // empty.
+            foreach (var strLine in SplitString(eException.StackTrace ?? string.Empty))
             {
                 sbReport.AppendLine(new string(' ', intIndent + INDENT_SUB_SIZE * 2) + strLine);
             }
 
             // The trace is appended a second time here, unindented, after the trimmed per-line
             // copy.
-            sbReport.AppendLine(eException.StackTrace.TrimEnd('\r', '\n'));
+            sbReport.AppendLine((eException.StackTrace ?? string.Empty).TrimEnd('\r', '\n'));
 
             // Exact type match only, so a class derived from AggregateException falls through to
             // the single InnerException branch.

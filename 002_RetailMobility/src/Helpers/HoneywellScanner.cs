@@ -228,7 +228,7 @@ namespace RetailMobility.Helpers
         #region IDisposable Support
         private bool disposedValue = false;
         /// <summary>
-        /// Only the currently selected reader is disposed; other cached readers are not.
+        /// Every cached reader is disposed, the selected one among them.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -236,7 +236,8 @@ namespace RetailMobility.Helpers
             {
                 if (disposing)
                 {
-                    mSelectedReader?.Dispose();
+                    foreach (BarcodeReader brReader in mBarcodeReaders.Values)
+                        brReader.Dispose();
                 }
 
                 disposedValue = true;

@@ -213,7 +213,7 @@ namespace RetailMobility.ViewModels
 
         /// <summary>
         /// Handlers are attached per appearance and removed on disappearing, so a hidden page never
-        /// reacts to sync events.
+        /// reacts to sync events until it appears again.
         /// </summary>
         protected override void ViewIsAppearing(object sender, EventArgs e)
         {
@@ -222,9 +222,12 @@ namespace RetailMobility.ViewModels
             Globals.SyncServer.SyncFinish += Sync_SyncFinish;
 
             // A sync already running when the page appears is replayed as a start so the page
-            // shows it; the null args are not read by the handler.
+            // shows it; the null args are not read by the handler. One that finished while the
+            // page was hidden is replayed as a finish, with a reload as the data may have changed.
             if (Globals.SyncServer.IsActive)
                 Sync_SyncStart(Globals.SyncServer, null);
+            else if (m_blnIsSyncing)
+                Sync_SyncFinish(Globals.SyncServer, new SyncServer.SyncFinishEventArgs(true));
         }
 
         protected override void ViewIsDisappearing(object sender, EventArgs e)

@@ -48,8 +48,8 @@ namespace RetailMobility.ViewModels
                     await Helpers.Globals.SyncServer.BluetoothSync(bsStream);
                 }
 
-                // After a successful sync a fresh instance of this page is pushed.
-                await CoreMethods.PushPageModel<ViewModels.BluetoothSyncPageModel>();
+                // After a successful sync the page returns to the one that opened it.
+                await CoreMethods.PopPageModel(null);
             }
             catch (Exception ex)
             {

@@ -128,21 +128,13 @@ namespace RetailMobility.ViewModels
                 else
                 {
                     pProduct = (from i in m_lstProductList where i.ProductCode.Equals(strValue) select i).FirstOrDefault();
-                    // Unknown code: the entered value is still shown and printing follows the
-                    // settings switch, even though no label is built.
+                    // Unknown code: the entered value is still shown, but no label is built, so
+                    // there is nothing to print.
                     if (pProduct == null)
                     {
                         //set product display
                         SetProductDisplay(strValue, null, null);
-                        //check if print button is disabled, if disabled then dont enable (fix for disable print setting in settings)
-                        if (!AppSettings.IsDisablePrintButton)
-                        {
-                            butPrint.IsEnabled = true;
-                        }
-                        else
-                        {
-                            butPrint.IsEnabled = false;
-                        }
+                        butPrint.IsEnabled = false;
                         AudioNotifications.EmitFailure();
                         CoreMethods.DisplayAlert("Not Found", "Item not found. Please enter PLU or barcode, or check in pronto.", "Ok");
                        
@@ -617,19 +609,20 @@ namespace RetailMobility.ViewModels
         /// <summary>
         /// Prints the current layout as one bitmap at the origin. It needs a product to be shown
         /// first, because the bitmap comes from the cached layout. Open, begin, draw, end and close
-        /// run in that order; any failure shows a single alert.
+        /// run in that order; any failure shows a single alert, and the printer is closed.
         /// </summary>
         public async void Print()
         {
+            LabelPrinterBase lpPrinter = null;
             try
             {
                 ScreenLoading("Printing...", true);
 
-                LabelPrinterBase lpPrinter = null;
                 lpPrinter = GetLabelPrinterInstance();
                 await lpPrinter.OpenAsync();
                 await lpPrinter.BeginLabelAsync();
-                await lpPrinter.DrawBitmapAsync(CreateLabelBitmapForPrinting(), 0, 0);
+                using (SKBitmap bLabel = CreateLabelBitmapForPrinting())
+                    await lpPrinter.DrawBitmapAsync(bLabel, 0, 0);
                 await lpPrinter.EndLabelAsync();
                 await lpPrinter.CloseAsync();
             }
@@ -639,6 +632,11 @@ namespace RetailMobility.ViewModels
             }
             finally
             {
+                // After a failure the connection is still open; closing an unopened or closed
+                // printer does nothing.
+                if (lpPrinter != null)
+                    try { await lpPrinter.CloseAsync(); }
+                    catch { }
                 ScreenFinished();
             }
         }

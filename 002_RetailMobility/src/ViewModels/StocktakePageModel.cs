@@ -520,9 +520,8 @@ namespace RetailMobility.ViewModels
                     }
                 }
 
-                // set quantity if existing
-                if (intQuantity > 0)
-                    this.Level = intQuantity.ToString();
+                // set quantity if existing, else clear the previous item's level
+                this.Level = intQuantity > 0 ? intQuantity.ToString() : string.Empty;
             }
             catch (Exception ex)
             {

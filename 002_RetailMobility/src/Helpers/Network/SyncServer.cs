@@ -306,7 +306,7 @@ namespace RetailMobility.Helpers.Network
                     // EXIT SYNC
                     case SyncCommand.ExitSync:
                         sStream.WriteBytes(Encoding.ASCII.GetBytes(SyncCommand.ExitSync.ToString()));
-                        SyncFinish?.Invoke(this, new SyncFinishEventArgs(blnReloadRequired));
+                        blnExitSyncLoop = true;
                         break;
 
                     // R3 EXTENDED COMMANDS
@@ -986,6 +986,8 @@ namespace RetailMobility.Helpers.Network
                         m_mreThreadExited.WaitOne();
 
                         // Discard event handles
+                        m_mreExitThread.Dispose();
+                        m_mreThreadExited.Dispose();
                         m_mreExitThread = null;
                         m_mreThreadExited = null;
 

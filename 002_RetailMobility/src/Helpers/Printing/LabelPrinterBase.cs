@@ -32,15 +32,18 @@ namespace RetailMobility.Helpers.Printing
         }
 
         /// <summary>
-        /// Flushes and closes the printer connection.
+        /// Flushes and closes the printer connection; it is closed even when the flush fails.
         /// </summary>
         public async Task CloseAsync()
         {
             if (m_bsStream != null)
             {
-                await m_bsStream.FlushAsync();
-                m_bsStream.Dispose();
-                m_bsStream = null;
+                try { await m_bsStream.FlushAsync(); }
+                finally
+                {
+                    m_bsStream.Dispose();
+                    m_bsStream = null;
+                }
             }
         }
 
