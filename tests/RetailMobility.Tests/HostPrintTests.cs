@@ -25,6 +25,11 @@ namespace RetailMobility.Tests
     {
         private const string PRINTER = "00:80:92:11:22:33";
 
+        private static void PairPrinter(HostSession hsSession, int intPort)
+        {
+            File.WriteAllText(Path.Combine(hsSession.DataFolder, "PairedDevices.txt"), PRINTER + ",Label printer," + intPort + "\n");
+        }
+
         /// <summary>
         /// Pairs a printer listening on a loopback port, shows a product and presses Print; answers
         /// the bytes the printer received, and the preview's dark pixels.
@@ -33,7 +38,7 @@ namespace RetailMobility.Tests
         {
             var tlPrinter = new TcpListener(IPAddress.Loopback, 0);
             tlPrinter.Start();
-            File.WriteAllText(Path.Combine(hsSession.DataFolder, "PairedDevices.txt"), PRINTER + ",Label printer," + ((IPEndPoint)tlPrinter.LocalEndpoint).Port + "\n");
+            PairPrinter(hsSession, ((IPEndPoint)tlPrinter.LocalEndpoint).Port);
             Task<byte[]> tskReceive = Task.Run(() =>
             {
                 using (TcpClient tcPrinter = tlPrinter.AcceptTcpClient())
@@ -241,7 +246,7 @@ namespace RetailMobility.Tests
                 tlClosed.Start();
                 int intPort = ((IPEndPoint)tlClosed.LocalEndpoint).Port;
                 tlClosed.Stop();
-                File.WriteAllText(Path.Combine(hsSession.DataFolder, "PairedDevices.txt"), PRINTER + ",Label printer," + intPort + "\n");
+                PairPrinter(hsSession, intPort);
                 Assert.Contains("alert: Failed to print shelf ticket.: Bluetooth connection to", hsSession.Tap("button: Print"));
                 Assert.Matches(@"\[\d+\] button: Print\r?\n", hsSession.Screen);
                 Assert.Contains("Desc:\nBlue widget deluxe", hsSession.Run("scan P100").Replace("\r", string.Empty));
@@ -250,7 +255,7 @@ namespace RetailMobility.Tests
                 // the printer opened for it is closed again.
                 var tlPrinter = new TcpListener(IPAddress.Loopback, 0);
                 tlPrinter.Start();
-                File.WriteAllText(Path.Combine(hsSession.DataFolder, "PairedDevices.txt"), PRINTER + ",Label printer," + ((IPEndPoint)tlPrinter.LocalEndpoint).Port + "\n");
+                PairPrinter(hsSession, ((IPEndPoint)tlPrinter.LocalEndpoint).Port);
                 Task tskClosed = Task.Run(() =>
                 {
                     using (TcpClient tcPrinter = tlPrinter.AcceptTcpClient())
