@@ -171,7 +171,6 @@ namespace Valtatia.RetailMobility.LabelLayout
         {
             byte[] abytPixels;
             SKBitmap sImage;
-            int intPixelCount = 0;
 
             abytPixels = CompileBarcode(strData);
             // The scaling to fit the barcode
@@ -214,8 +213,6 @@ namespace Valtatia.RetailMobility.LabelLayout
                             colorsIndex++;
                         }
                     }
-
-                    intPixelCount += 1;
                 }
             }
 
@@ -452,7 +449,7 @@ namespace Valtatia.RetailMobility.LabelLayout
                 }
             }
 
-            lstValues.Add((int)(CalculateCode128Checksum(lstValues)));
+            lstValues.Add(CalculateCode128Checksum(lstValues));
             lstValues.Add(m_intStop);
             return lstValues;
         }

@@ -15,7 +15,7 @@ namespace Valtatia.RetailMobility.LabelLayout
         {
             this.Price = Math.Round(decPrice, 2);
             this.Dollars = (int) this.Price;
-            this.Cents = (int) ((this.Price - Convert.ToDecimal(this.Dollars)) * 100);
+            this.Cents = (int) ((this.Price - this.Dollars) * 100);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Valtatia.RetailMobility.LabelLayout
             }
         }
 
-        public static void DrawString(SKCanvas bCanvas, string strText, Font fFont, SKRect rDisplayRect, SKColor cColor, bool blnEnableDebugBounds, Alignment aHAlign, Alignment aVAlign)
+        public static void DrawString(SKCanvas cCanvas, string strText, Font fFont, SKRect rDisplayRect, SKColor cColor, bool blnEnableDebugBounds, Alignment aHAlign, Alignment aVAlign)
         {
             if (blnEnableDebugBounds)
             {
@@ -37,7 +37,7 @@ namespace Valtatia.RetailMobility.LabelLayout
                 {
                     cBoundsPaint.Style = SKPaintStyle.StrokeAndFill;
                     cBoundsPaint.Color = new SKColor(0, 255, 0);
-                    bCanvas.DrawRect(rDisplayRect, cBoundsPaint);
+                    cCanvas.DrawRect(rDisplayRect, cBoundsPaint);
                 }
             }
 
@@ -49,29 +49,29 @@ namespace Valtatia.RetailMobility.LabelLayout
             {
                 var sngHAlign = DoAlign(aHAlign, rDisplayRect.Left, rDisplayRect.Width, cLine.Width);
 
-                DrawStringClipped(bCanvas, cLine.Text, fFont, rDisplayRect, sngHAlign, sngVAlign, cColor);
+                DrawStringClipped(cCanvas, cLine.Text, fFont, rDisplayRect, sngHAlign, sngVAlign, cColor);
 
                 sngVAlign += cLine.Height;
             }
         }
 
-        private static void DrawStringClipped(SKCanvas bCanvas, string strText, Font fFont, SKRect rClipRect, float sngX, float sngY, SKColor cColor)
+        private static void DrawStringClipped(SKCanvas cCanvas, string strText, Font fFont, SKRect rClipRect, float sngX, float sngY, SKColor cColor)
         {
             if(!string.IsNullOrEmpty(strText))
             {
-                using (var sfFormat = new SKPaint())
+                using (var ptText = new SKPaint())
                 {
-                    sfFormat.TextAlign = SKTextAlign.Left;
-                    sfFormat.Typeface = fFont.Typeface;
-                    sfFormat.TextSize = fFont.Size; 
-                    sfFormat.Color = cColor;
+                    ptText.TextAlign = SKTextAlign.Left;
+                    ptText.Typeface = fFont.Typeface;
+                    ptText.TextSize = fFont.Size; 
+                    ptText.Color = cColor;
 
-                    bCanvas.Save();
-                    bCanvas.ClipRect(rClipRect, SKClipOperation.Intersect);
+                    cCanvas.Save();
+                    cCanvas.ClipRect(rClipRect, SKClipOperation.Intersect);
 
-                    bCanvas.DrawText(strText, sngX, sngY + fFont.Size /* adjust for line height */, sfFormat);
+                    cCanvas.DrawText(strText, sngX, sngY + fFont.Size /* adjust for line height */, ptText);
 
-                    bCanvas.Restore();
+                    cCanvas.Restore();
                 }
             }  
         }
@@ -83,18 +83,18 @@ namespace Valtatia.RetailMobility.LabelLayout
             if(string.IsNullOrEmpty(strText))
                 return new SKSize(0, 0);
 
-            SKRect rWidth = new SKRect();
+            SKRect rBounds = new SKRect();
 
-            using (var sfFormat = new SKPaint())
+            using (var ptText = new SKPaint())
             {
-                sfFormat.Typeface = fFont.Typeface;
-                sfFormat.TextSize = fFont.Size;
+                ptText.Typeface = fFont.Typeface;
+                ptText.TextSize = fFont.Size;
 
-                sfFormat.MeasureText(strText, ref rWidth);
-                sngHeight = sfFormat.FontSpacing; 
+                ptText.MeasureText(strText, ref rBounds);
+                sngHeight = ptText.FontSpacing; 
             }
 
-            return new SKSize(rWidth.Width + rWidth.Left /* Adjust to extent */, sngHeight);   
+            return new SKSize(rBounds.Width + rBounds.Left /* Adjust to extent */, sngHeight);   
         }
 
         public static SKSize MeasureStringWrapped(string strText, Font fFont, float sngWidth)
@@ -199,11 +199,11 @@ namespace Valtatia.RetailMobility.LabelLayout
                 case Alignment.Near: // Left or Top
                     return sngAreaStart;
                 case Alignment.Center:
-                    var endOfFirstPass = sngAreaStart + (sngAreaSize - sngContentSize) / 2; // Work out if it fits
-                    if (endOfFirstPass < sngAreaStart)
+                    var sngCenteredStart = sngAreaStart + (sngAreaSize - sngContentSize) / 2; // Work out if it fits
+                    if (sngCenteredStart < sngAreaStart)
                         return sngAreaStart;
 
-                    return endOfFirstPass;
+                    return sngCenteredStart;
                 case Alignment.Far: // Right or Bottom
                     return sngAreaStart + (sngAreaSize - sngContentSize);
                 default:

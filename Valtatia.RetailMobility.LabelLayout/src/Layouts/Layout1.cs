@@ -1,4 +1,3 @@
-using System;
 using SkiaSharp;
 
 namespace Valtatia.RetailMobility.LabelLayout.Layouts
@@ -150,8 +149,6 @@ namespace Valtatia.RetailMobility.LabelLayout.Layouts
                     if (Params.IsPrintDesc)
                     if (!string.IsNullOrEmpty(Params.Description))
                     {
-                        var szDescMeasurement = TextDraw.MeasureStringWrapped(Params.Description, fLabelDescriptionFont, sngPricingLineWidth);
-
                         var rDescBox = new SKRect(
                             Params.LabelBarcodeSize + Params.LabelBarcodeMargin, 0,
                             Params.LabelBarcodeSize + Params.LabelBarcodeMargin + sngPricingLineWidth, sngCodeDescLineWidth);
@@ -168,7 +165,7 @@ namespace Valtatia.RetailMobility.LabelLayout.Layouts
                         }
                 }
             }
-            catch (Exception e)
+            catch
             {
                 // A half-drawn label is not returned as if it were whole.
                 bBmp.Dispose();

@@ -1,4 +1,3 @@
-using System;
 using SkiaSharp;
 
 namespace Valtatia.RetailMobility.LabelLayout.Layouts
@@ -13,7 +12,7 @@ namespace Valtatia.RetailMobility.LabelLayout.Layouts
         {
             SKBitmap bBmp = new SKBitmap(Params.LabelWidthDots, Params.LabelHeightDots);
 
-            PriceDetails fpPriceDetails = new PriceDetails(Params.Price);
+            PriceDetails cPriceDetails = new PriceDetails(Params.Price);
 
             float sngPricingLineWidth = Params.LabelWidthDots;
             float sngCodeDescLineWidth = Params.LabelHeightDots;
@@ -41,30 +40,30 @@ namespace Valtatia.RetailMobility.LabelLayout.Layouts
                     {
                         // Draw the cents at the baseline of the dollars (very annoying piece of code but it works).
 
-                        if (fpPriceDetails.CentsText.Length > 0)
+                        if (cPriceDetails.CentsText.Length > 0)
                         {
-                            var szCents = TextDraw.MeasureString(fpPriceDetails.CentsText, fLabelCentsFont);
+                            var szCents = TextDraw.MeasureString(cPriceDetails.CentsText, fLabelCentsFont);
                             var rCents = new SKRect(
                                 sngPricingLineWidth - szCents.Width,
                                 0f,
                                 sngPricingLineWidth,
                                 sngFontExtent);
 
-                            TextDraw.DrawString(cCanvas, fpPriceDetails.CentsText, fLabelCentsFont, rCents, Params.ForeColor, Params.EnableDebugBounds, Alignment.Near, Alignment.Near);
+                            TextDraw.DrawString(cCanvas, cPriceDetails.CentsText, fLabelCentsFont, rCents, Params.ForeColor, Params.EnableDebugBounds, Alignment.Near, Alignment.Near);
 
                             sngPricingLineWidth -= szCents.Width;
                         }
 
                         // Draw the dollars.
                         {
-                            var szDollars = TextDraw.MeasureString(fpPriceDetails.DollarsText, fLabelPriceFont);
+                            var szDollars = TextDraw.MeasureString(cPriceDetails.DollarsText, fLabelPriceFont);
                             var rDollars = new SKRect(
                                 sngPricingLineWidth - szDollars.Width,
                                 0f,
                                 sngPricingLineWidth,
                                 sngFontExtent);
 
-                            TextDraw.DrawString(cCanvas, fpPriceDetails.DollarsText, fLabelPriceFont, rDollars, Params.ForeColor, Params.EnableDebugBounds, Alignment.Near, Alignment.Near);
+                            TextDraw.DrawString(cCanvas, cPriceDetails.DollarsText, fLabelPriceFont, rDollars, Params.ForeColor, Params.EnableDebugBounds, Alignment.Near, Alignment.Near);
 
                             sngPricingLineWidth -= szDollars.Width;
                         }
@@ -91,8 +90,6 @@ namespace Valtatia.RetailMobility.LabelLayout.Layouts
                     if (Params.IsPrintDesc)
                     if (!string.IsNullOrEmpty(Params.Description))
                     {
-                        var szDescMeasurement = TextDraw.MeasureStringWrapped(Params.Description, fLabelDescriptionFont, sngPricingLineWidth);
-
                         var rDescRect = new SKRect(
                             0, 0,
                             sngPricingLineWidth, sngCodeDescLineWidth);
@@ -193,7 +190,7 @@ namespace Valtatia.RetailMobility.LabelLayout.Layouts
                     }
                 }
             }
-            catch (Exception e)
+            catch
             {
                 // A half-drawn label is not returned as if it were whole.
                 bBmp.Dispose();
