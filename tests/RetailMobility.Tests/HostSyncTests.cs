@@ -260,9 +260,9 @@ namespace RetailMobility.Tests
                 Assert.NotNull(PcSyncSession.Discover(DiscoveryPort, 3000));
 
                 // Discovery keeps quiet while the Stocktake screen loads its lists.
-                Globals.Discovery.Available1 = false;
+                Globals.Discovery.ListsAvailable = false;
                 Assert.Null(PcSyncSession.Discover(DiscoveryPort, 1000));
-                Globals.Discovery.Available1 = true;
+                Globals.Discovery.ListsAvailable = true;
 
                 // A page hidden while a sync runs is usable again when it shows after the sync.
                 hsSession.Run("back");

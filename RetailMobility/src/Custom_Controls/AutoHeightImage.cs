@@ -27,7 +27,7 @@ namespace RetailMobility.Custom_Controls
             }
         }
         public static BindableProperty DefaultHeightProperty =
-            BindableProperty.Create("DefaultHeight", typeof(double), typeof(AutoHeightImage), (double)100.0, BindingMode.TwoWay, propertyChanged: OnDefaultHeightPropertyChanged);
+            BindableProperty.Create("DefaultHeight", typeof(double), typeof(AutoHeightImage), 100.0, BindingMode.TwoWay, propertyChanged: OnDefaultHeightPropertyChanged);
 
         public SKBitmap Bitmap
         {

@@ -17,19 +17,19 @@ namespace RetailMobility.Custom_Controls
 		{
 			var htiControl = bindable as HidableToolbarItem;
 			var cpParent = htiControl.Parent as ContentPage;
-			var i = (bool)newValue;
+			var blnIsVisible = (bool)newValue;
 			// Nothing happens unless the item's parent is a ContentPage.
 			if (htiControl != null && cpParent != null)
 			{
 				// Contains guards keep the page's toolbar free of duplicates and skip removing an
 				// item that is absent.
-				if (i && !cpParent.ToolbarItems.Contains(htiControl))
+				if (blnIsVisible && !cpParent.ToolbarItems.Contains(htiControl))
 				{
 					// Toolbar changes are queued on the main thread because the property may be
 					// set from a background binding.
 					Device.BeginInvokeOnMainThread(() => { cpParent.ToolbarItems.Add(htiControl); });
 				}
-				else if (!i && cpParent.ToolbarItems.Contains(htiControl))
+				else if (!blnIsVisible && cpParent.ToolbarItems.Contains(htiControl))
 				{
 					Device.BeginInvokeOnMainThread(() => { cpParent.ToolbarItems.Remove(htiControl); });
 				}

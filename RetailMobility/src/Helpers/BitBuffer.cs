@@ -89,12 +89,12 @@ namespace RetailMobility.Helpers
         public string GetHexString()
         {
             StringBuilder sbBuilder = new StringBuilder();
-            byte[] m_abytOut = m_msBuffer.ToArray();
+            byte[] abytOut = m_msBuffer.ToArray();
 
-            for (int i = 0; i < m_abytOut.Length; i++)
+            for (int i = 0; i < abytOut.Length; i++)
             {
                 // Two uppercase hex digits per byte, e.g. bytes 0x0A,0xFF give "0AFF".
-                sbBuilder.Append(m_abytOut[i].ToString("X2"));
+                sbBuilder.Append(abytOut[i].ToString("X2"));
             }
             return sbBuilder.ToString();
         }

@@ -30,9 +30,9 @@ namespace RetailMobility.Helpers
         {
             // Returns -1 on failure, so a real -1 cannot be told apart from unparseable input;
             // parsing follows the current culture.
-            if (Decimal.TryParse(strValue, out decimal intResult))
+            if (Decimal.TryParse(strValue, out decimal decResult))
             {
-                return intResult;
+                return decResult;
             }
             else
             {

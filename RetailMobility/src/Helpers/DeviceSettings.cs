@@ -90,10 +90,10 @@ namespace RetailMobility.Helpers
             // namespace attributes on the root.
             xsnNamespaces.Add("", "");
 
-            using (StringWriter sReader = new StringWriter())
+            using (StringWriter swWriter = new StringWriter())
             {
                 // No XML declaration and indented output, so the result is a bare element tree.
-                using (System.Xml.XmlWriter xwWriter = System.Xml.XmlWriter.Create(sReader, new System.Xml.XmlWriterSettings
+                using (System.Xml.XmlWriter xwWriter = System.Xml.XmlWriter.Create(swWriter, new System.Xml.XmlWriterSettings
                 {
                     OmitXmlDeclaration = true,
                     Indent = true
@@ -103,7 +103,7 @@ namespace RetailMobility.Helpers
                 }
                 // Read after the XmlWriter is disposed so all buffered output has been flushed
                 // into the StringWriter.
-                return sReader.GetStringBuilder().ToString();
+                return swWriter.GetStringBuilder().ToString();
             }
         }
 

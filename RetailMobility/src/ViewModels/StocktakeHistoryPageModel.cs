@@ -128,8 +128,8 @@ namespace RetailMobility.ViewModels
 
                 // This is an inner join, so a stock level whose ItemID has no matching stock item
                 // is left out of the history. Each matching level produces one row.
-                var items = from DBStockLevels sl in m_lstStockLevels
-                            join DBStockItems si in m_lstStockItems on sl.ItemID equals si.ItemID
+                var items = from sl in m_lstStockLevels
+                            join si in m_lstStockItems on sl.ItemID equals si.ItemID
                             select new StocktakeHistory(sl.ItemID, sl.LevelID, sl.Location, si.Code, si.Description, sl.Count, sl.Uploaded);
 
                 // The existing collection is cleared and refilled rather than replaced. Bindings

@@ -24,8 +24,7 @@ namespace RetailMobility.ViewModels
     {
         #region "Constants"
         /// <summary>
-        /// Size of the on-screen recent history. LogStocktake trims by index 6, so that index must
-        /// stay HISTORY_LENGTH - 1 if this value changes.
+        /// Size of the on-screen recent history.
         /// </summary>
         const int HISTORY_LENGTH = 7;
         #endregion
@@ -409,8 +408,8 @@ namespace RetailMobility.ViewModels
                 m_lstScannedItemIDs.Clear();
 
                 // create history item list
-                var lstAllHistory = from sl in m_lstStockLevels.Cast<DBStockLevels>()
-                                    join si in m_lstStockItems.Cast<DBStockItems>() on sl.ItemID equals si.ItemID
+                var lstAllHistory = from sl in m_lstStockLevels
+                                    join si in m_lstStockItems on sl.ItemID equals si.ItemID
                                     select new StocktakeHistory(sl.ItemID, sl.LevelID, sl.Location, si.Code, si.Description, sl.Count, sl.Uploaded);
 
                 // Reversing the joined list assumes the levels come back oldest first, so the
@@ -469,7 +468,7 @@ namespace RetailMobility.ViewModels
 
                 // create history item
                 if (m_lstStocktakeHistoryList.Count >= HISTORY_LENGTH)
-                    m_lstStocktakeHistoryList.RemoveAt(6);
+                    m_lstStocktakeHistoryList.RemoveAt(HISTORY_LENGTH - 1);
 
                 // Newest entry first. It is marked not uploaded because it has only just been
                 // written locally.
@@ -942,7 +941,7 @@ namespace RetailMobility.ViewModels
             ////////////
 
             // update Globals
-            Globals.Discovery.Available1 = false;
+            Globals.Discovery.ListsAvailable = false;
             Globals.SyncServer.Enabled = false;
 
             ////////////
@@ -988,7 +987,7 @@ namespace RetailMobility.ViewModels
             ////////////
 
             // update Globals
-            Globals.Discovery.Available1 = true;
+            Globals.Discovery.ListsAvailable = true;
             Globals.SyncServer.Enabled = true;
         }
         #endregion

@@ -9,8 +9,8 @@ namespace RetailMobility.Helpers.Network
 {
     /// <summary>
     /// Answers a PC's discovery datagram on the discovery port with this device's name, ID, sync
-    /// port and stocktake ID (StreamExtensions encoding: string, Guid, integer, Guid), while both
-    /// Available flags are true.
+    /// port and stocktake ID (StreamExtensions encoding: string, Guid, integer, Guid), while
+    /// ListsAvailable and SyncAvailable are both true.
     /// </summary>
     public class DiscoveryServer : IDisposable
     {
@@ -18,8 +18,8 @@ namespace RetailMobility.Helpers.Network
         private UdpClient m_ucClient;
         private Thread m_tListenThread;
 
-        private bool m_blnAvailable1 = true;
-        private bool m_blnAvailable2 = true;
+        private bool m_blnListsAvailable = true;
+        private bool m_blnSyncAvailable = true;
 
         /// <summary>
         /// Sync port advertised to the PC
@@ -34,19 +34,19 @@ namespace RetailMobility.Helpers.Network
         /// <summary>
         /// Cleared while the Stocktake screen loads its data
         /// </summary>
-        public bool Available1
+        public bool ListsAvailable
         {
-            get { lock (this) { return m_blnAvailable1; } }
-            set { lock (this) { m_blnAvailable1 = value; } }
+            get { lock (this) { return m_blnListsAvailable; } }
+            set { lock (this) { m_blnListsAvailable = value; } }
         }
 
         /// <summary>
         /// Cleared while a sync runs
         /// </summary>
-        public bool Available2
+        public bool SyncAvailable
         {
-            get { lock (this) { return m_blnAvailable2; } }
-            set { lock (this) { m_blnAvailable2 = value; } }
+            get { lock (this) { return m_blnSyncAvailable; } }
+            set { lock (this) { m_blnSyncAvailable = value; } }
         }
 
         public DiscoveryServer(int intPort)
@@ -73,7 +73,7 @@ namespace RetailMobility.Helpers.Network
                     IPEndPoint ieSender = new IPEndPoint(IPAddress.Any, 0);
                     m_ucClient.Receive(ref ieSender);
 
-                    if (!Available1 || !Available2)
+                    if (!ListsAvailable || !SyncAvailable)
                         continue;
 
                     using (MemoryStream msReply = new MemoryStream())

@@ -125,7 +125,7 @@ namespace RetailMobility.Helpers.Network
             SyncStart?.Invoke(this, new SyncStartEventArgs(ieClient));
 
             // Prevent broadcast response while sync is active
-            Globals.Discovery.Available2 = false;
+            Globals.Discovery.SyncAvailable = false;
 
             DebugLog.WriteLine("Sync server accepted connection");
 
@@ -167,7 +167,7 @@ namespace RetailMobility.Helpers.Network
                 // Allow broadcast response again, unless the app has closed meanwhile
                 // (KillApplication) and discovery has stopped.
                 if (Globals.Discovery != null)
-                    Globals.Discovery.Available2 = true;
+                    Globals.Discovery.SyncAvailable = true;
             }
         }
 
@@ -182,7 +182,7 @@ namespace RetailMobility.Helpers.Network
             SyncStart?.Invoke(this, new SyncStartEventArgs(new IPEndPoint(IPAddress.Any, m_intServerPort)));
 
             // Prevent broadcast response while sync is active
-            Globals.Discovery.Available2 = false;
+            Globals.Discovery.SyncAvailable = false;
 
             DebugLog.WriteLine("Sync server accepted connection");
 
@@ -219,7 +219,7 @@ namespace RetailMobility.Helpers.Network
                 DebugLog.WriteLine("Sync server connection closed");
 
                 // Allow broadcast response again
-                Globals.Discovery.Available2 = true;
+                Globals.Discovery.SyncAvailable = true;
             }
         }
 
@@ -347,13 +347,13 @@ namespace RetailMobility.Helpers.Network
 
                     // SHELFTOUCH SPECIFIC FUNCTION
                     case SyncCommand.ShelfExitSync:
-                        sStream.WriteByte((byte)0xFF);
+                        sStream.WriteByte((byte)SyncCommand.ShelfExitSync);
                         blnExitSyncLoop = true;
                         break;
 
                     // SHELFTOUCH SPECIFIC FUNCTION
                     case SyncCommand.KillApplication:
-                        sStream.WriteByte((byte)0xFE);
+                        sStream.WriteByte((byte)SyncCommand.KillApplication);
                         sStream.Close();
                         blnExitSyncLoop = true;
 
@@ -959,14 +959,14 @@ namespace RetailMobility.Helpers.Network
 
         Guid StringToGuid(string strGuid)
         {
-            List<byte> abytByteArray = new List<byte>();
+            List<byte> lstByteList = new List<byte>();
 
             for (int intPos = 0; intPos <= strGuid.Length - 1; intPos += 2)
             {
-                abytByteArray.Add(System.Byte.Parse(strGuid.Substring(intPos, 2), System.Globalization.NumberStyles.HexNumber));
+                lstByteList.Add(System.Byte.Parse(strGuid.Substring(intPos, 2), System.Globalization.NumberStyles.HexNumber));
             }
 
-            return new Guid(abytByteArray.ToArray());
+            return new Guid(lstByteList.ToArray());
         }
 
         #endregion

@@ -244,7 +244,7 @@ namespace RetailMobility.Helpers.Printing
             intB = abytBuffer[intOffset + 2];
             // Alpha-blends against white: a fully transparent pixel reads as 255,255,255 and is
             // never black.
-            fltAlpha = (float)abytBuffer[intOffset + 3] / (float)255;
+            fltAlpha = abytBuffer[intOffset + 3] / 255f;
 
             // With alpha 0.5 and R 0, R becomes 127.5, truncated to 127.
             intR = (int)Math.Min(Math.Max(intR * fltAlpha + (255 * (1 - fltAlpha)), 0), 255);
@@ -275,11 +275,11 @@ namespace RetailMobility.Helpers.Printing
                 var lstCompressors = BreakDownByteArray(abytSource);
                 var lstUncompressedBuffer = new List<byte>();
                 var lstOutput = new List<byte>();
-                foreach (var idxCompressor in lstCompressors)
+                foreach (var icCompressor in lstCompressors)
                 {
-                    if (idxCompressor.Repeat <= 1)
+                    if (icCompressor.Repeat <= 1)
                     {
-                        lstUncompressedBuffer.Add(idxCompressor.Data);
+                        lstUncompressedBuffer.Add(icCompressor.Data);
                         // Literal runs are capped at 128 bytes, the most one count byte 0..127 can
                         // describe.
                         if (lstUncompressedBuffer.Count >= 128)
@@ -298,8 +298,8 @@ namespace RetailMobility.Helpers.Printing
                         }
                         // A run of 2 gives 255 (-1 as signed). Runs above 129 are not split and
                         // would overflow the count byte.
-                        lstOutput.Add((byte)(257 - idxCompressor.Repeat));
-                        lstOutput.Add(idxCompressor.Data);
+                        lstOutput.Add((byte)(257 - icCompressor.Repeat));
+                        lstOutput.Add(icCompressor.Data);
                     }
                 }
 
@@ -315,10 +315,10 @@ namespace RetailMobility.Helpers.Printing
                 if (lstOutput.Count > 72)
                 {
                     lstOutput.Clear();
-                    foreach (var idxChunk in Chunkify(abytSource, 128))
+                    foreach (var abytChunk in Chunkify(abytSource, 128))
                     {
-                        lstOutput.Add((byte) (idxChunk.Length - 1));
-                        lstOutput.AddRange(idxChunk);
+                        lstOutput.Add((byte) (abytChunk.Length - 1));
+                        lstOutput.AddRange(abytChunk);
                     }
 
                 }
