@@ -17,7 +17,7 @@ namespace RetailMobility.Droid.PlatformDependencies
             BluetoothManager bmManager;
             BluetoothAdapter baAdapter;
 
-            bmManager = ((Context)Activity)?.GetSystemService(Context.BluetoothService) as BluetoothManager;
+            bmManager = Activity?.GetSystemService(Context.BluetoothService) as BluetoothManager;
             if (bmManager?.Adapter == null)
                 throw new IOException("No Bluetooth adapter found.");
             baAdapter = bmManager.Adapter;
@@ -116,8 +116,8 @@ namespace RetailMobility.Droid.PlatformDependencies
         public async Task WriteAsync(byte[] abytData, int intOffset, int intLength, System.Threading.CancellationToken ctCancellationToken) { await m_sOutput.WriteAsync(abytData, intOffset, intLength, ctCancellationToken); }
 
         public int Read(byte[] abytData, int intOffset, int intLength) { return m_sInput.Read(abytData, intOffset, intLength); }
-        public async Task<int> ReadAsync(byte[] abytData, int intOffset, int intLength) { int intRead = await m_sInput.ReadAsync(abytData, intOffset, intLength); return intRead; }
-        public async Task<int> ReadAsync(byte[] abytData, int intOffset, int intLength, System.Threading.CancellationToken ctCancellationToken) { int intRead = await m_sInput.ReadAsync(abytData, intOffset, intLength, ctCancellationToken); return intRead; }
+        public async Task<int> ReadAsync(byte[] abytData, int intOffset, int intLength) { return await m_sInput.ReadAsync(abytData, intOffset, intLength); }
+        public async Task<int> ReadAsync(byte[] abytData, int intOffset, int intLength, System.Threading.CancellationToken ctCancellationToken) { return await m_sInput.ReadAsync(abytData, intOffset, intLength, ctCancellationToken); }
 
         public byte[] ReadBytes(int intCount)
         {
