@@ -270,7 +270,7 @@ namespace Valtatia.RetailMobility.LabelLayout
         {
             SKBitmap sImage;
             byte byt;
-            int x;
+            int colorsIndex;
 
             // Work out the total image width
             int intImageWidth = (abytPixels.Length * intScale) + (intMargins * 2);
@@ -278,7 +278,7 @@ namespace Valtatia.RetailMobility.LabelLayout
 
             // Loop through the image height
             SKColor[] colors = new SKColor[intHeight * intImageWidth];
-            x = 0;
+            colorsIndex = 0;
 
             for (int y = 0; y < intHeight; y++)
             {
@@ -288,8 +288,8 @@ namespace Valtatia.RetailMobility.LabelLayout
                 // Fill the horizontal whitespace on the left with colour
                 while (intArrayPosition < intMargins)
                 {
-                    colors[x] = cBackColor;
-                    x++;
+                    colors[colorsIndex] = cBackColor;
+                    colorsIndex++;
                     intArrayPosition++;
                 }
 
@@ -305,15 +305,15 @@ namespace Valtatia.RetailMobility.LabelLayout
                         // If there is a mark at a certain point color it the foreground
                         if (byt != 0)
                         {
-                            colors[x] = cForeColor;
+                            colors[colorsIndex] = cForeColor;
                         }
                         else
                         {
                             // else color it as whitespace
-                            colors[x] = cBackColor;
+                            colors[colorsIndex] = cBackColor;
                         }
 
-                        x++;
+                        colorsIndex++;
                     }
 
                     intArrayPosition++;
@@ -323,8 +323,8 @@ namespace Valtatia.RetailMobility.LabelLayout
                 intArrayPosition = 0;
                 while (intArrayPosition < intMargins)
                 {
-                    colors[x] = cBackColor;
-                    x++;
+                    colors[colorsIndex] = cBackColor;
+                    colorsIndex++;
                     intArrayPosition++;
                 }
             }
